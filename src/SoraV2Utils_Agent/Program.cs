@@ -19,6 +19,7 @@ using Newtonsoft.Json.Linq;
 using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
+using System.Configuration;
 
 namespace SoraV2Utils_Agent
 {
@@ -32,7 +33,7 @@ namespace SoraV2Utils_Agent
         {
             using (var httpClient = new HttpClient())
             {
-                string url = "https://git.example/api/v1/repos/sampleuser/SoraV2Utils/releases/latest";
+                string url = ConfigurationManager.AppSettings["ReleaseApiUrl"];
 
                 string response = httpClient.GetStringAsync(url).Result;
 
@@ -68,7 +69,7 @@ namespace SoraV2Utils_Agent
                 DialogResult result = MessageBox.Show(("Version " +  releaseTag  + " is available. You are running " + currentVersion + "\nDo you want to Update now?") ?? "", "SoraV2 Utils Updater", MessageBoxButtons.YesNo);
                 if (result == DialogResult.Yes)
                 {
-                    Process.Start("https://git.example/sampleuser/SoraV2Utils/releases/latest");
+                    Process.Start(ConfigurationManager.AppSettings["ReleasePageUrl"]);
                     ServiceIPC.Instance.Exit();
                 }
             }
@@ -180,6 +181,9 @@ namespace SoraV2Utils_Agent
             {
                 trayIcon.Icon = new System.Drawing.Icon(DynamicIcon.CreateIcon("##", Color.Red, SystemFonts.IconTitleFont), 40, 40);
                 trayIcon.Visible = true;
+                // Environment.Exit skips the using block; Mono would then finalize the icon
+                // after its X connection is closed and end with an unhandled exception.
+                GC.SuppressFinalize(trayIcon);
 
                 // Create context menu
                 ContextMenu contextMenu = new ContextMenu();
