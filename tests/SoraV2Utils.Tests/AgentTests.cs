@@ -70,8 +70,8 @@ namespace SoraV2Utils.Tests
 
         private static object CallPrivate(Type type, string name, params object[] args)
         {
-            object target = typeof(TrayIconForm) == type ? FormatterServices.GetUninitializedObject(type) : null;
-            return type.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).Invoke(target, args);
+            MethodInfo method = type.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance);
+            return method.Invoke(method.IsStatic ? null : FormatterServices.GetUninitializedObject(type), args);
         }
 
         [Fact]
