@@ -5,11 +5,15 @@
  */
 using System;
 using System.Drawing;
+using System.Runtime.InteropServices;
 
 namespace SoraV2Utils_Agent
 {
     class DynamicIcon
     {
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr handle);
+
         public static Icon CreateIcon(string text, Color textColor, Font font)
         {
             // Null, empty or four-plus-character text throws before any drawing happens.
@@ -28,13 +32,14 @@ namespace SoraV2Utils_Agent
                 // Try decreasing font sizes until the text fits within 42x42 pixels
                 float fontSize = 48;
                 SizeF textSize;
-                Font adjustedFont;
+                Font adjustedFont = null;
 
                 // The size drops before the first measurement, so 47 is the largest size tried.
                 // The loop stops at the first size that fits or at size 1.
                 do
                 {
                     fontSize--;
+                    adjustedFont?.Dispose();
                     adjustedFont = new Font(font.FontFamily, fontSize, font.Style);
                     textSize = graphics.MeasureString(text, adjustedFont);
                 } while ((textSize.Width > 42 || textSize.Height > 42) && fontSize > 1);
@@ -48,6 +53,7 @@ namespace SoraV2Utils_Agent
 
                     // Reduce the font size once more by the scale factor
                     fontSize /= scaleFactor;
+                    adjustedFont.Dispose();
                     adjustedFont = new Font(font.FontFamily, fontSize, font.Style);
                     textSize = graphics.MeasureString(text, adjustedFont);
                 }
@@ -57,13 +63,20 @@ namespace SoraV2Utils_Agent
                 float y = (32 - textSize.Height) / 2;
 
                 // Draw the text onto the bitmap
+                using (adjustedFont)
                 using (SolidBrush brush = new SolidBrush(textColor))
                 {
                     graphics.DrawString(text, adjustedFont, brush, x, y);
                 }
 
-                // Create an icon from the bitmap
-                Icon icon = Icon.FromHandle(bitmap.GetHicon());
+                // Create an icon from the bitmap. The copy owns its handle, so the handle that
+                // GetHicon made is destroyed; that call exists only on Windows.
+                IntPtr handle = bitmap.GetHicon();
+                Icon icon = (Icon)Icon.FromHandle(handle).Clone();
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                {
+                    DestroyIcon(handle);
+                }
                 return icon;
             }
         }

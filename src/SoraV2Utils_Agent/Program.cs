@@ -139,7 +139,7 @@ namespace SoraV2Utils_Agent
             try
             {
                 // Get the service using ServiceController
-                ServiceController service = new ServiceController(_serviceName);
+                using ServiceController service = new ServiceController(_serviceName);
 
                 // Check if the service is stopped
                 if (service.Status == ServiceControllerStatus.Stopped)
@@ -214,6 +214,7 @@ namespace SoraV2Utils_Agent
                 // Start a thread to update the battery level and runtime periodically
                 ThreadPool.QueueUserWorkItem(state =>
                 {
+                    Font iconFont = new Font(new FontFamily("Arial"), 32.0f);
                     while (true)
                     {
                         // Only a Charging value of exactly 1 adds the charging note. The battery
@@ -224,7 +225,13 @@ namespace SoraV2Utils_Agent
                         batteryLevelItem.Text = batteryText;
                         batteryRuntimeItem.Text = $"Battery Runtime: {runtimeText}"; // Update battery runtime
                         batteryRuntimeItem.Text = $"Battery Runtime: {runtimeText}"; // Update battery runtime
-                        trayIcon.Icon = new Icon(DynamicIcon.CreateIcon(ServiceIPC.DeviceStatus.Battery.ToString(), Color.White, new Font(new FontFamily("Arial"), 32.0f)), 32, 32);
+                        // The tray holds only the copy, so the drawn icon and the replaced one are released.
+                        Icon oldIcon = trayIcon.Icon;
+                        using (Icon icon = DynamicIcon.CreateIcon(ServiceIPC.DeviceStatus.Battery.ToString(), Color.White, iconFont))
+                        {
+                            trayIcon.Icon = new Icon(icon, 32, 32);
+                        }
+                        oldIcon.Dispose();
                         Thread.Sleep(1000); // Update every second
                     }
                 });

@@ -23,7 +23,7 @@ namespace SoraV2Utils_Agent
         {
             try
             {
-                var sc = new ServiceController(_serviceName);
+                using var sc = new ServiceController(_serviceName);
                 if (sc.Status == ServiceControllerStatus.Stopped)
                 {
                     OnServiceStopped();

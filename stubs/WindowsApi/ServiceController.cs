@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Windows service control manager (System.ServiceProcess.ServiceController),
- * which Mono does not implement on Linux: only the members that ServiceMonitor calls. A service
- * counts as Running while a process runs the stand-in program <name>.exe, else as Stopped.
+ * which Mono does not implement on Linux: only the members that ServiceMonitor calls (Status, and
+ * Dispose through Component). A service counts as Running while a process runs the stand-in
+ * program <name>.exe, else as Stopped.
  */
 using System.IO;
 using System.Linq;
@@ -14,7 +15,7 @@ namespace System.ServiceProcess
         Running = 4
     }
 
-    public class ServiceController
+    public class ServiceController : System.ComponentModel.Component
     {
         private readonly string serviceName;
 
