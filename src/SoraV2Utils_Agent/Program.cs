@@ -63,8 +63,20 @@ namespace SoraV2Utils_Agent
         /// </summary>
         public static void CheckUpdate() {
             string currentVersion = GetCurrentVersion();
-            string releaseTag = GetLatestReleaseTag();
-            if (IsVersionLower(currentVersion, releaseTag))
+            string releaseTag;
+            bool updateAvailable;
+            // Without network, or with a tag that is not a version, the check is logged and skipped.
+            try
+            {
+                releaseTag = GetLatestReleaseTag();
+                updateAvailable = IsVersionLower(currentVersion, releaseTag);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Error checking for update: " + ex.Message);
+                return;
+            }
+            if (updateAvailable)
             {
                 DialogResult result = MessageBox.Show(("Version " +  releaseTag  + " is available. You are running " + currentVersion + "\nDo you want to Update now?") ?? "", "SoraV2 Utils Updater", MessageBoxButtons.YesNo);
                 if (result == DialogResult.Yes)

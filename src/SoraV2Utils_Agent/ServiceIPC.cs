@@ -57,8 +57,14 @@ namespace SoraV2Utils_Agent
 
         public void Exit()
         {
-            var proxyStatus = new EasyPipes.Client("SoraV2UtilsDeviceData").GetServiceProxy<IMouseData>();
-            proxyStatus.Exit();
+            try
+            {
+                var proxyStatus = new EasyPipes.Client("SoraV2UtilsDeviceData").GetServiceProxy<IMouseData>();
+                proxyStatus.Exit();
+            }
+            catch (TimeoutException)
+            {
+            }
             Environment.Exit(0);
         }
     }

@@ -190,8 +190,9 @@ namespace SoraV2Utils.Tests
         }
 
         [Fact]
-        public void UpdateCheckAsksNothingForTheRunningVersion()
+        public void UpdateCheckAsksNothingForTheRunningVersionAndLogsAMissingServer()
         {
+            Assert.Contains("Error checking for update: ", CaptureConsole(UpdateCheck.CheckUpdate));
             Process release = Mono("ReleaseServer.exe", "8766", "1.0.0.0");
             try
             {
