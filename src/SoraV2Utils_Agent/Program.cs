@@ -269,11 +269,11 @@ namespace SoraV2Utils_Agent
                 int minutes = (int)(runtimeInMinutes % 60);
                 if (hours > 0)
                 {
-                    return $"{hours} hour{(hours > 1 ? "s" : "")} {minutes} minute{(minutes > 1 ? "s" : "")}";
+                    return $"{hours} hour{(hours > 1 ? "s" : "")} {minutes} minute{(minutes != 1 ? "s" : "")}";
                 }
                 else
                 {
-                    return $"{minutes} minute{(minutes > 1 ? "s" : "")}";
+                    return $"{minutes} minute{(minutes != 1 ? "s" : "")}";
                 }
             }
         }
