@@ -1,19 +1,36 @@
-using System;
-using System.Configuration.Install;
-
 namespace SoraV2BatteryHelperNotification
 {
-    [System.ComponentModel.RunInstaller(true)]
-    public partial class NotificationInstaller : Installer
+    partial class NotificationInstaller
     {
-        public NotificationInstaller()
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
         {
-            InitializeComponent();
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
-        void NotificationInstaller_BeforeUninstall(object sender, InstallEventArgs e)
+        #region Component Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
         {
-            Environment.Exit(1);
+            this.BeforeUninstall += new System.Configuration.Install.InstallEventHandler(this.NotificationInstaller_BeforeUninstall);
         }
+
+        #endregion
     }
 }
