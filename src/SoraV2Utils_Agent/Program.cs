@@ -78,7 +78,7 @@ namespace SoraV2Utils_Agent
             }
             if (updateAvailable)
             {
-                DialogResult result = MessageBox.Show(("Version " +  releaseTag  + " is available. You are running " + currentVersion + "\nDo you want to Update now?") ?? "", "SoraV2 Utils Updater", MessageBoxButtons.YesNo);
+                DialogResult result = MessageBox.Show("Version " + releaseTag + " is available. You are running " + currentVersion + "\nDo you want to Update now?", "SoraV2 Utils Updater", MessageBoxButtons.YesNo);
                 if (result == DialogResult.Yes)
                 {
                     Process.Start(ConfigurationManager.AppSettings["ReleasePageUrl"]);
@@ -191,7 +191,7 @@ namespace SoraV2Utils_Agent
             // Create the tray icon
             using (NotifyIcon trayIcon = new NotifyIcon())
             {
-                trayIcon.Icon = new System.Drawing.Icon(DynamicIcon.CreateIcon("##", Color.Red, SystemFonts.IconTitleFont), 40, 40);
+                trayIcon.Icon = new Icon(DynamicIcon.CreateIcon("##", Color.Red, SystemFonts.IconTitleFont), 40, 40);
                 trayIcon.Visible = true;
                 // Environment.Exit skips the using block; Mono would then finalize the icon
                 // after its X connection is closed and end with an unhandled exception.
@@ -235,7 +235,6 @@ namespace SoraV2Utils_Agent
                         string batteryText = ServiceIPC.DeviceStatus.Charging == 1 ? $"Battery Level: {ServiceIPC.DeviceStatus.Battery} (Charging...)" : $"Battery Level: {ServiceIPC.DeviceStatus.Battery}";
                         string runtimeText = FormatBatteryRuntime(ServiceIPC.BatteryRuntime);
                         batteryLevelItem.Text = batteryText;
-                        batteryRuntimeItem.Text = $"Battery Runtime: {runtimeText}"; // Update battery runtime
                         batteryRuntimeItem.Text = $"Battery Runtime: {runtimeText}"; // Update battery runtime
                         // The tray holds only the copy, so the drawn icon and the replaced one are released.
                         Icon oldIcon = trayIcon.Icon;
