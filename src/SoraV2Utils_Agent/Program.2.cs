@@ -22,8 +22,8 @@ namespace SoraV2Utils_Agent
                 Environment.Exit(1);
             };
 
-            TrayIcon ikon = new TrayIcon();
-            ikon.Display();
+            TrayIcon trayIcon = new TrayIcon();
+            trayIcon.Display();
         }
     }
 }
